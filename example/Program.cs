@@ -8,4 +8,4 @@ Console.WriteLine($"Registered: {caches.Contains(authority.Url)}");
 var document = await caches.GetAsync(authority.Url);
 Console.WriteLine(document.IsError
     ? $"Error: {document.Error}"
-    : $"Issuer: {document.Issuer}\nToken endpoint: {document.TokenEndpoint}");
+    : $"Issuer: {document.Issuer}");

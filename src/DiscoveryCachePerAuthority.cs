@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using IdentityModel.Client;
 
 namespace Garrolix.Identity;
@@ -11,11 +12,11 @@ public class DiscoveryCachePerAuthority : IDiscoveryCachePerAuthority
     /// Keys compare by ordinal string equality, so URLs that differ only in case or a trailing
     /// slash get separate caches.
     /// </summary>
-    private readonly Dictionary<string, DiscoveryCache> _dictionary;
+    private readonly ConcurrentDictionary<string, DiscoveryCache> _dictionary;
 
     public DiscoveryCachePerAuthority()
     {
-        _dictionary = new Dictionary<string, DiscoveryCache>();
+        _dictionary = new ConcurrentDictionary<string, DiscoveryCache>();
     }
 
     public bool Contains(string authorityUrl)

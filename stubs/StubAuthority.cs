@@ -26,13 +26,12 @@ public sealed class StubAuthority : IDisposable
             var body = context.Request.Url!.AbsolutePath switch
             {
                 "/.well-known/openid-configuration" =>
-                    $"{{\"issuer\":\"{Url}\",\"jwks_uri\":\"{Url}/jwks\",\"token_endpoint\":\"{Url}/token\"}}",
+                    $"{{\"issuer\":\"{Url}\",\"jwks_uri\":\"{Url}/jwks\"}}",
                 "/jwks" => "{\"keys\":[]}",
                 _ => null
             };
             context.Response.StatusCode = body == null ? 404 : 200;
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body ?? ""));
-            context.Response.Close();
+            context.Response.Close(Encoding.UTF8.GetBytes(body ?? ""), false);
         }
     }
 

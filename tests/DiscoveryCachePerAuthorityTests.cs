@@ -20,6 +20,7 @@ public class DiscoveryCachePerAuthorityTests : IDisposable
         var document = await _caches.GetAsync(_authority.Url);
         Assert.Equal(_authority.Url, document.Issuer);
         Assert.Same(document, _caches.Get(_authority.Url));
+        Parallel.For(0, 999999, i => Assert.True(_caches.TryAdd($"{i}") && _caches.Contains($"{i}")));
     }
 
     [Fact]
